@@ -1,6 +1,5 @@
 using Acr.UserDialogs;
 using ContractorRewards.Constants;
-using ContractorRewards.Enums;
 using ContractorRewards.Interface;
 using ContractorRewards.Model;
 using Newtonsoft.Json;
@@ -255,8 +254,8 @@ namespace ContractorRewards
             string scannedCode = string.Empty;
             if (result.Text != string.Empty)
             {
-                var url = new Uri(result.Text);
-                scannedCode = HttpUtility.ParseQueryString(url.Query).Get("rc");
+                // A QR code holds a URL with the code in rc; a barcode holds the code itself.
+                scannedCode = Uri.TryCreate(result.Text, UriKind.Absolute, out var url) ? HttpUtility.ParseQueryString(url.Query).Get("rc") : result.Text;
             }
             else
             {

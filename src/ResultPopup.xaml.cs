@@ -1,9 +1,6 @@
 using System;
 
-using Rg.Plugins.Popup.Contracts;
 using Rg.Plugins.Popup.Enums;
-using Rg.Plugins.Popup.Events;
-using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
