@@ -99,8 +99,9 @@ namespace Tests
         public void AboutBlankGoesHome()
         {
             LogIn();
-            phone.Web.Source = "about:blank";
-            Assert.Contains("web " + Portal + "home.action", Screen(Do(string.Empty)));
+            var printed = Do("tap Enter code", "tap Back");
+            Assert.DoesNotContain("GET about:blank", printed);
+            Assert.Contains("web " + Portal + "home.action", Screen(printed));
         }
 
         [Fact]

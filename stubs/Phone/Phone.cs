@@ -53,8 +53,6 @@ namespace Stubs
         /// </summary>
         public Dictionary<string, string> Cookies { get; } = new Dictionary<string, string>();
 
-        public WebView Web => browsers.Keys.First();
-
         /// <summary>
         /// Opens the app anew: what the last one showed is gone, and so are the browser's session cookies.
         /// </summary>

@@ -75,7 +75,7 @@ namespace Stubs
                 case "/portal/nodefine.action":
                     return Page(string.Empty, string.Empty);
                 case "/portal/entercode.action":
-                    return Page("Enter code", "<form action=scancode.action><input id=rc name=rc><button>Submit</button></form>");
+                    return Page("Enter code", "<form action=scancode.action><input id=rc name=rc><button>Submit</button></form>" + Link("about:blank", "Back"));
                 case "/portal/scancode.action":
                     return new Response { Html = JsonConvert.SerializeObject(new { codeResult = Claim(member, query["rc"]) }) };
                 case "/portal/registerDevice.action":
