@@ -73,10 +73,18 @@ namespace ContractorRewards
             String s = result.Replace(@"\", "");
             CodeResult codeResult = new CodeResult();
 
-            Root txp = Newtonsoft.Json.JsonConvert.DeserializeObject<Root>(s);
-            if (!txp.codeResult.result)
+            Root txp = null;
+            try
             {
-                await PopupNavigation.PushAsync(new ResultPopup(txp.codeResult.errorMessage), true);
+                txp = Newtonsoft.Json.JsonConvert.DeserializeObject<Root>(s);
+            }
+            catch (JsonException)
+            {
+                // not the scan result: its text is shown as the error
+            }
+            if (txp?.codeResult == null || !txp.codeResult.result)
+            {
+                await PopupNavigation.PushAsync(new ResultPopup(txp?.codeResult?.errorMessage ?? s), true);
             }
             else
             {
@@ -104,7 +112,7 @@ namespace ContractorRewards
             }
             if (isLoggedIn != null)
             {
-                if (e.Url == AppConstants.LoginURL)
+                if (e.Url == AppConstants.LoginURL && isLoggedIn == "true")
                 {
                     var username = await SecureStorage.GetAsync("username");
                     var password = await SecureStorage.GetAsync("password");
@@ -138,10 +146,18 @@ namespace ContractorRewards
                     String s = result.Replace(@"\", "");
                     CodeResult codeResult = new CodeResult();
 
-                    Root txp = Newtonsoft.Json.JsonConvert.DeserializeObject<Root>(s);
-                    if (!txp.codeResult.result)
+                    Root txp = null;
+                    try
                     {
-                         await PopupNavigation.PushAsync(new ResultPopup(txp.codeResult.errorMessage), true);
+                        txp = Newtonsoft.Json.JsonConvert.DeserializeObject<Root>(s);
+                    }
+                    catch (JsonException)
+                    {
+                        // not the scan result: its text is shown as the error
+                    }
+                    if (txp?.codeResult == null || !txp.codeResult.result)
+                    {
+                         await PopupNavigation.PushAsync(new ResultPopup(txp?.codeResult?.errorMessage ?? s), true);
                         Device.BeginInvokeOnMainThread(() => {
                             UserDialogs.Instance.HideLoading();
                             ScanClaimGrid.IsVisible = false;
@@ -166,7 +182,7 @@ namespace ContractorRewards
                 }
                 else
                 {
-                    await contractorWeb.EvaluateJavaScriptAsync("$('.cookie - banner').remove();");
+                    await contractorWeb.EvaluateJavaScriptAsync("$('.cookie-banner').remove();");
                     contractorWeb.IsVisible = true;
                 }
             }

@@ -77,6 +77,15 @@ namespace Tests
         }
 
         [Fact]
+        public void FailedAutoLoginIsNotTriedAgain()
+        {
+            LogIn();
+            SecureStorage.SetAsync("password", "changed-on-the-portal").Wait();
+            Assert.Contains("Wrong email or password.", Do("restart", "tap Log in"));
+            Assert.DoesNotContain("POST", Do("restart", "tap Log in"));
+        }
+
+        [Fact]
         public void CancelledFingerprintSubmitsNothing()
         {
             LogIn();
