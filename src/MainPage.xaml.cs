@@ -37,7 +37,7 @@ namespace ContractorRewards
 
             ZXing.Mobile.MobileBarcodeScanningOptions options = new ZXing.Mobile.MobileBarcodeScanningOptions
             {
-                PossibleFormats = new List<ZXing.BarcodeFormat>()
+                PossibleFormats = new List<BarcodeFormat>()
                 {
                     BarcodeFormat.QR_CODE,
                     BarcodeFormat.CODABAR
@@ -71,12 +71,10 @@ namespace ContractorRewards
             //Save the result to a string  
             var result = await contractorScanApiweb.EvaluateJavaScriptAsync(js);
             String s = result.Replace(@"\", "");
-            CodeResult codeResult = new CodeResult();
-
             Root txp = null;
             try
             {
-                txp = Newtonsoft.Json.JsonConvert.DeserializeObject<Root>(s);
+                txp = JsonConvert.DeserializeObject<Root>(s);
             }
             catch (JsonException)
             {
@@ -144,12 +142,10 @@ namespace ContractorRewards
                     //Save the result to a string  
                     var result = await contractorWeb.EvaluateJavaScriptAsync(js);
                     String s = result.Replace(@"\", "");
-                    CodeResult codeResult = new CodeResult();
-
                     Root txp = null;
                     try
                     {
-                        txp = Newtonsoft.Json.JsonConvert.DeserializeObject<Root>(s);
+                        txp = JsonConvert.DeserializeObject<Root>(s);
                     }
                     catch (JsonException)
                     {
@@ -212,7 +208,7 @@ namespace ContractorRewards
                     !string.IsNullOrEmpty(AppConstants.DeviceToken) && AppConstants.DeviceToken.Length > 5)
                 {
 
-                    string deviceRegister = string.Format(AppConstants.RegisterDeviceTokenAction, AppConstants.DeviceToken, Xamarin.Forms.Device.RuntimePlatform, "A", AppConstants.userPaxID);
+                    string deviceRegister = string.Format(AppConstants.RegisterDeviceTokenAction, AppConstants.DeviceToken, Device.RuntimePlatform, "A", AppConstants.userPaxID);
 
                     Console.WriteLine("device register api url :" + deviceRegister);
                     contractorRegisterDevice.Source = deviceRegister;
@@ -233,7 +229,7 @@ namespace ContractorRewards
             }
             if(e.Url.ToLower().Contains("logout.action"))
             {
-                Xamarin.Essentials.SecureStorage.RemoveAll();
+                SecureStorage.RemoveAll();
             }
             if (e.Url.Contains("home.action"))
             {
@@ -289,7 +285,7 @@ namespace ContractorRewards
                 scannedSource = "ANDROID";
                 scannedCodeType = "ANDR" + scannedCodeType.Replace("CODE", "");
             }
-            Device.BeginInvokeOnMainThread(async () =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 contractorWeb.IsVisible = false;
                 contractorWeb.Source =AppConstants.scannerApiurl+ scannedCode+ "&src="+ scannedSource + "&tsource="+scannedCodeType;
