@@ -71,25 +71,25 @@ namespace ContractorRewards
             //Save the result to a string  
             var result = await contractorScanApiweb.EvaluateJavaScriptAsync(js);
             String s = result.Replace(@"\", "");
-            Root txp = null;
+            Root response = null;
             try
             {
-                txp = JsonConvert.DeserializeObject<Root>(s);
+                response = JsonConvert.DeserializeObject<Root>(s);
             }
             catch (JsonException)
             {
                 // not the scan result: its text is shown as the error
             }
-            if (txp?.codeResult == null || !txp.codeResult.result)
+            if (response?.codeResult == null || !response.codeResult.result)
             {
-                await PopupNavigation.PushAsync(new ResultPopup(txp?.codeResult?.errorMessage ?? s), true);
+                await PopupNavigation.PushAsync(new ResultPopup(response?.codeResult?.errorMessage ?? s), true);
             }
             else
             {
-                await PopupNavigation.PushAsync(new ResultPopup(txp.codeResult.successMessage
-                + "-" + txp.codeResult.pointsAwarded
-                + "\r\n" + txp.codeResult.paxBalanceMessage + "-"
-                + txp.codeResult.paxBalance), true);
+                await PopupNavigation.PushAsync(new ResultPopup(response.codeResult.successMessage
+                + "-" + response.codeResult.pointsAwarded
+                + "\r\n" + response.codeResult.paxBalanceMessage + "-"
+                + response.codeResult.paxBalance), true);
             }
 
             Device.BeginInvokeOnMainThread(() =>
@@ -115,9 +115,9 @@ namespace ContractorRewards
                     var username = await SecureStorage.GetAsync("username");
                     var password = await SecureStorage.GetAsync("password");
                     string setPassword = "document.getElementById('password').value=" + JsonConvert.SerializeObject(password ?? string.Empty);
-                    string setWalletDetails = "document.getElementById('email').value=" + JsonConvert.SerializeObject(username ?? string.Empty);
+                    string setUsername = "document.getElementById('email').value=" + JsonConvert.SerializeObject(username ?? string.Empty);
 
-                    await contractorWeb.EvaluateJavaScriptAsync(setWalletDetails);
+                    await contractorWeb.EvaluateJavaScriptAsync(setUsername);
                     await contractorWeb.EvaluateJavaScriptAsync(setPassword);
                     string clickLogin = "document.getElementsByName('action')[0].click();";
                     await contractorWeb.EvaluateJavaScriptAsync(clickLogin);
@@ -142,18 +142,18 @@ namespace ContractorRewards
                     //Save the result to a string  
                     var result = await contractorWeb.EvaluateJavaScriptAsync(js);
                     String s = result.Replace(@"\", "");
-                    Root txp = null;
+                    Root response = null;
                     try
                     {
-                        txp = JsonConvert.DeserializeObject<Root>(s);
+                        response = JsonConvert.DeserializeObject<Root>(s);
                     }
                     catch (JsonException)
                     {
                         // not the scan result: its text is shown as the error
                     }
-                    if (txp?.codeResult == null || !txp.codeResult.result)
+                    if (response?.codeResult == null || !response.codeResult.result)
                     {
-                         await PopupNavigation.PushAsync(new ResultPopup(txp?.codeResult?.errorMessage ?? s), true);
+                         await PopupNavigation.PushAsync(new ResultPopup(response?.codeResult?.errorMessage ?? s), true);
                         Device.BeginInvokeOnMainThread(() => {
                             UserDialogs.Instance.HideLoading();
                             ScanClaimGrid.IsVisible = false;
@@ -164,10 +164,10 @@ namespace ContractorRewards
                     }
                     else
                     {
-                        await PopupNavigation.PushAsync(new ResultPopup(txp.codeResult.successMessage
-                            + "-" + txp.codeResult.pointsAwarded
-                            + "\r\n" + txp.codeResult.paxBalanceMessage + "-"
-                            + txp.codeResult.paxBalance), true);
+                        await PopupNavigation.PushAsync(new ResultPopup(response.codeResult.successMessage
+                            + "-" + response.codeResult.pointsAwarded
+                            + "\r\n" + response.codeResult.paxBalanceMessage + "-"
+                            + response.codeResult.paxBalance), true);
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             UserDialogs.Instance.HideLoading();
@@ -233,10 +233,10 @@ namespace ContractorRewards
             }
             if (e.Url.Contains("home.action"))
             {
-                string usrName = "document.getElementById('email').value";
-                var username = await contractorWeb.EvaluateJavaScriptAsync(usrName);
-                string pwd = "document.getElementById('password').value";
-                var password = await contractorWeb.EvaluateJavaScriptAsync(pwd);
+                string getUsername = "document.getElementById('email').value";
+                var username = await contractorWeb.EvaluateJavaScriptAsync(getUsername);
+                string getPassword = "document.getElementById('password').value";
+                var password = await contractorWeb.EvaluateJavaScriptAsync(getPassword);
                 if (username != null && password != null)
                 {
                     await SecureStorage.SetAsync("username", username);
