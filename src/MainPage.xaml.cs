@@ -71,15 +71,7 @@ namespace ContractorRewards
             //Save the result to a string  
             var result = await contractorScanApiweb.EvaluateJavaScriptAsync(js);
             String s = result.Replace(@"\", "");
-            Root response = null;
-            try
-            {
-                response = JsonConvert.DeserializeObject<Root>(s);
-            }
-            catch (JsonException)
-            {
-                // not the scan result: its text is shown as the error
-            }
+            Root response = ReadScanResponse(s);
             if (response?.codeResult == null || !response.codeResult.result)
             {
                 await PopupNavigation.PushAsync(new ResultPopup(response?.codeResult?.errorMessage ?? s), true);
@@ -97,6 +89,19 @@ namespace ContractorRewards
                 UserDialogs.Instance.HideLoading();
                 ScanClaimGrid.IsVisible = false;
             });
+        }
+
+        private static Root ReadScanResponse(string text)
+        {
+            try
+            {
+                return JsonConvert.DeserializeObject<Root>(text);
+            }
+            catch (JsonException)
+            {
+                // not the scan result: its text is shown as the error
+                return null;
+            }
         }
 
         private async void ContractorWeb_Navigated(object sender, WebNavigatedEventArgs e)
@@ -142,15 +147,7 @@ namespace ContractorRewards
                     //Save the result to a string  
                     var result = await contractorWeb.EvaluateJavaScriptAsync(js);
                     String s = result.Replace(@"\", "");
-                    Root response = null;
-                    try
-                    {
-                        response = JsonConvert.DeserializeObject<Root>(s);
-                    }
-                    catch (JsonException)
-                    {
-                        // not the scan result: its text is shown as the error
-                    }
+                    Root response = ReadScanResponse(s);
                     if (response?.codeResult == null || !response.codeResult.result)
                     {
                          await PopupNavigation.PushAsync(new ResultPopup(response?.codeResult?.errorMessage ?? s), true);
